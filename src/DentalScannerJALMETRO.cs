@@ -678,6 +678,7 @@ namespace DentalScannerJALMETRO
 
 		private void DestroyJALMETROObjects()
 		{
+			DestroyProjectorTimer();
 			DestroyUnmanagedJALMETROObjects();
 		}
 
