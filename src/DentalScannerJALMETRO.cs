@@ -234,34 +234,20 @@ namespace DentalScannerJALMETRO
 				break;
 			case 1:	// JALMETRO_CamerasRender_Configuration_SeparateImages
 				// Upper Image, Upper Camera
-				Vec3 coord1 = new Vec3(1.0f, 1.0f, 0);
-				coordinates.Add(coord1);
-
-				Vec3 coord2 = new Vec3(1.0f, 0, 0);
-				coordinates.Add(coord2);
-
-				Vec3 coord3 = new Vec3(0.5f, 0, 0);
-				coordinates.Add(coord3);
-			
-				Vec3 coord4 = new Vec3(0.5f, 1.0f, 0);
-				coordinates.Add(coord4);
+				coordinates.Add(new Vec3(1.0f, 1.0f, 0));
+				coordinates.Add(new Vec3(1.0f, 0, 0));
+				coordinates.Add(new Vec3(0.5f, 0, 0));
+				coordinates.Add(new Vec3(0.5f, 1.0f, 0));
 			
 				// The lower half of the combined image is added only when camera 0 is active,
 				// giving 8 coordinates; otherwise only the upper half's 4 are returned.
 				if (ActiveCamera == 0)
 				{
 					// Lower Image, Lower Camera
-					Vec3 coord5 = new Vec3(0.5f, 1.0f, 0);
-					coordinates.Add(coord5);
-
-					Vec3 coord6 = new Vec3(0.5f, 0, 0);
-					coordinates.Add(coord6);
-			
-					Vec3 coord7 = new Vec3(0.0f, 0, 0);
-					coordinates.Add(coord7);
-			
-					Vec3 coord8 = new Vec3(0.0f, 1.0f, 0);
-					coordinates.Add(coord8);
+					coordinates.Add(new Vec3(0.5f, 1.0f, 0));
+					coordinates.Add(new Vec3(0.5f, 0, 0));
+					coordinates.Add(new Vec3(0.0f, 0, 0));
+					coordinates.Add(new Vec3(0.0f, 1.0f, 0));
 				}
 				break;
 			}
