@@ -465,10 +465,8 @@ namespace DentalScannerJALMETRO
 
 				int calibrationTimeOutDays = ScannerSettings.DentalScanner_JALMETRO_CalibrationTimeOutDays;
 
-				// Read until first line
-				string lastCalibration = "";
-
-				lastCalibration = reader.ReadLine();
+				// Read the first line
+				string lastCalibration = reader.ReadLine();
 				if (lastCalibration != null)
 				{
 					// The first line is parsed with the invariant culture, so it must be written
@@ -489,9 +487,7 @@ namespace DentalScannerJALMETRO
 			}
 			catch (Exception ex)
 			{
-				string messageBtnTexts = "Ok";
-
-				MultiMessageBox.Show(ConfigBase.Translation.StringFormat("jalmetroCheckCalibrationError", calibrationFilePath) + Environment.NewLine + ExceptionHelper.GetExceptionMessageIncludingInnerExceptions(ex), new[] { messageBtnTexts } );
+				MultiMessageBox.Show(ConfigBase.Translation.StringFormat("jalmetroCheckCalibrationError", calibrationFilePath) + Environment.NewLine + ExceptionHelper.GetExceptionMessageIncludingInnerExceptions(ex), new[] { "Ok" } );
 
 				ResetCalibrationFileInfo(false);
 
