@@ -447,13 +447,13 @@ namespace DentalScannerJALMETRO
 			FileStream stream = null;
 			StreamReader reader = null;
 
-			bool r = true;
+			bool calibrationRequired = true;
 
 			// A missing file counts as expired; the file info is reset before returning true.
 			if (File.Exists(calibrationFilePath) == false)
 			{
 				ResetCalibrationFileInfo(false);
-				return r;
+				return calibrationRequired;
 			}
 
 			try
@@ -480,9 +480,9 @@ namespace DentalScannerJALMETRO
 					// the future gives a negative count and never expires.
 					int days = span.Days;				
 
-					// An empty file leaves r as true, so a missing date line also forces
-					// recalibration.
-					r = days > calibrationTimeOutDays;
+					// An empty file leaves calibrationRequired as true, so a missing date line
+					// also forces recalibration.
+					calibrationRequired = days > calibrationTimeOutDays;
 				}
 			}
 			catch (Exception ex)
@@ -507,7 +507,7 @@ namespace DentalScannerJALMETRO
 				}
 			}
 
-			return r;
+			return calibrationRequired;
 		}
 
 		private string GetUserSettingsDir()
